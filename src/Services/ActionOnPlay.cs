@@ -1,0 +1,7 @@
+namespace SylaRel.Services
+{
+    /// <summary>
+    /// Record whose equality compares Name only.
+    /// </summary>
+    public record ActionOnPlay(string Name);
+}
