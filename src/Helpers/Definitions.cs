@@ -16,7 +16,6 @@ using StackPanel = System.Windows.Controls.StackPanel;
 using System.Printing;
 using System.Windows.Controls;
 using WindowsFirewallHelper;
-using WindowsFirewallHelper.Addresses;
 using TextBox = Wpf.Ui.Controls.TextBox;
 using TextBlock = Wpf.Ui.Controls.TextBlock;
 
@@ -24,6 +23,8 @@ namespace SylaRel.Helpers
 {
     public static class Extensions
     {
+        public const string ProjectName = "SylaRel";
+
         /// <summary>
         /// Case-insensitive subsequence test: the pattern's characters must appear in order, with
         /// gaps allowed. "Cosmonarchy".LazyMatch("cmy") is true (c, m, y). An empty pattern always

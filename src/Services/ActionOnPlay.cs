@@ -4,4 +4,11 @@ namespace SylaRel.Services
     /// Record whose equality compares Name only.
     /// </summary>
     public record ActionOnPlay(string Name);
+
+    public enum EActionOnPlay
+    {
+        StayOpen,
+        Minimize,
+        Close
+    }
 }
