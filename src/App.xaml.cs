@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SylaRel
+{
+    public partial class App : Application
+    {
+    }
+}
