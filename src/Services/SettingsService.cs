@@ -45,6 +45,21 @@ namespace SylaRel.Services
 
         public StarcraftInstallInfo ScInstall => new StarcraftInstallInfo(RootPath.Value);
 
+        public SettingsService()
+        {
+            ActionOnPlay = new(nameof(ActionOnPlay), EActionOnPlay.StayOpen);
+            ShowUnofficialRepos = new(nameof(ShowUnofficialRepos), false);
+            RootPath = new(nameof(RootPath), DEFAULT_PATH);
+            PreferCurrent = new(nameof(PreferCurrent), false);
+            ShowUnofficialRepos.Changed += OnShowUnofficialReposChanged;
+            RootPath.Changed += ValidateRootPath;
+            // Raised after validation, so listeners read the corrected path.
+            RootPath.PropertyChanged += (_, _) => OnPropertyChanged(nameof(RootPath));
+            Repos = new ObservableCollection<RepoInfo>();
+            RefreshRepos();
+            UiEnabled = true;
+        }
+
         /// <summary>
         /// The collection is refilled in place rather than replaced. Official repos always come
         /// first, so repos.First() picks Release when no kind is stored.
@@ -55,6 +70,7 @@ namespace SylaRel.Services
             Repos.AddRange(OfficialRepos);
             if (ShowUnofficialRepos.Value)
                 Repos.AddRange(UnofficialRepos);
+            OnPropertyChanged(nameof(Repos));
         }
 
         private void OnShowUnofficialReposChanged(RegistrySerializedProperty<bool>.ValueChangedEventArgs ev)

@@ -20,12 +20,14 @@ namespace SylaRel.ViewModels
 		public SettingsService Settings { get; }
 
 		[ObservableProperty]
+		[NotifyCanExecuteChangedFor(nameof(PlayCommand))]
 		private RepoInfo _selectedRepo;
 
 		[ObservableProperty]
 		private ObservableCollection<ICommitVersion> _versions;
 
 		[ObservableProperty]
+		[NotifyCanExecuteChangedFor(nameof(PlayCommand))]
 		private ICommitVersion _selectedVersion;
 
 		[ObservableProperty]
