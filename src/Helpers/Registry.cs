@@ -23,7 +23,9 @@ namespace SylaRel.Helpers
             {
                 // A missing value is null, and ChangeType throws for a value type. The catch turns
                 // that into default(T).
-                object? val = Convert.ChangeType(Registry.GetValue(keyPath, keyName, null), typeof(T));
+                // An enum is stored under its name, which ChangeType cannot convert back.
+                object? stored = Registry.GetValue(keyPath, keyName, null);
+                object? val = typeof(T).IsEnum ? Enum.Parse(typeof(T), (string)stored!) : Convert.ChangeType(stored, typeof(T));
                 if (val is T registryValue)
                     return registryValue;
             } catch {}
