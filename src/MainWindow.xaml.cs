@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using SylaRel.ViewModels;
 
 namespace SylaRel
 {
@@ -10,10 +11,13 @@ namespace SylaRel
         /// </summary>
         public static ContentPresenter? ContentPresenter { get; private set; }
 
-        public MainWindow()
+        public MainWindow(PlayPageViewModel playPage, SettingsPageViewModel settingsPage)
         {
             InitializeComponent();
             ContentPresenter = DialogHost;
+            DataContext = playPage.Settings;
+            PlayView.DataContext = playPage;
+            SettingsView.DataContext = settingsPage;
         }
     }
 }
