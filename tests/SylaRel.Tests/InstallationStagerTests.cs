@@ -26,7 +26,7 @@ namespace SylaRel.Tests
         /// Serves body on a free loopback port, to GET and HEAD; with chunked true it sends no
         /// Content-Length.
         /// </summary>
-        private static async Task<T> Serve<T>(byte[] body, bool chunked, Func<string, Task<T>> client)
+        private static async Task Serve(byte[] body, bool chunked, Func<string, Task> client)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -52,7 +52,7 @@ namespace SylaRel.Tests
                     });
                 }
             });
-            return await client($"http://127.0.0.1:{port}/starcraft.zip");
+            await client($"http://127.0.0.1:{port}/starcraft.zip");
         }
 
         [Fact]
@@ -63,7 +63,7 @@ namespace SylaRel.Tests
             foreach (long? size in new long?[] { body.Length, null })
             {
                 _progress.Clear();
-                await Serve(body, false, async url => { await _stager.DownloadFile(url, _file, size); return 0; });
+                await Serve(body, false, url => _stager.DownloadFile(url, _file, size));
                 Assert.Equal(body, File.ReadAllBytes(_file));
                 Assert.Equal(100, _progress.Last());
                 Assert.True(_progress.Count > 2);
@@ -71,7 +71,7 @@ namespace SylaRel.Tests
 
             // Without a size and without Content-Length the total is unknown: progress stays 0.
             _progress.Clear();
-            await Serve(body, true, async url => { await _stager.DownloadFile(url, _file); return 0; });
+            await Serve(body, true, url => _stager.DownloadFile(url, _file));
             Assert.Equal(body, File.ReadAllBytes(_file));
             Assert.All(_progress, progress => Assert.Equal(0, progress));
         }
