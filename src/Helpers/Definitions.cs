@@ -277,7 +277,7 @@ namespace SylaRel.Helpers
             {
                 if (!IsValid())
                     return null;
-                Repository? repository = Repository;
+                using Repository? repository = Repository;
                 return repository?.Head.Commits.First();
             }
         }
@@ -288,7 +288,7 @@ namespace SylaRel.Helpers
             {
                 if (!IsValid())
                     return null;
-                Repository? repository = Repository;
+                using Repository? repository = Repository;
                 // This is the remote-tracking commit as of the last fetch, not the remote's live
                 // state.
                 return repository?.Lookup<Commit>("origin/main");
@@ -332,7 +332,11 @@ namespace SylaRel.Helpers
         /// <summary>
         /// Checks if the repo is already cloned and is valid.
         /// </summary>
-        public bool IsValid() => Repository != null && Repository.Network.Remotes["origin"].Url == _url && Repository.Commits.Any();
+        public bool IsValid()
+        {
+            using Repository? repository = Repository;
+            return repository != null && repository.Network.Remotes["origin"].Url == _url && repository.Commits.Any();
+        }
 
         /// <summary>
         /// Resets every file below dir, recursively, so Directory.Delete(path, true) does not fail
@@ -371,7 +375,8 @@ namespace SylaRel.Helpers
             if (!IsValid()) return;
             // The leading "+" forces remote-tracking refs to update even when the change is not a
             // fast-forward.
-            Repository!.Network.Fetch("origin", new[] { "+refs/heads/*:refs/remotes/origin/*" }, _fetchOptions);
+            using Repository repository = Repository!;
+            repository.Network.Fetch("origin", new[] { "+refs/heads/*:refs/remotes/origin/*" }, _fetchOptions);
         }
 
         public void Reset(Commit commit)
@@ -379,7 +384,8 @@ namespace SylaRel.Helpers
             // A hard reset discards local changes to tracked files. It does nothing when the
             // commit is null or the checkout is invalid.
             if (!IsValid() || commit == null) return;
-            Repository!.Reset(ResetMode.Hard, commit, _checkoutOptions);
+            using Repository repository = Repository!;
+            repository.Reset(ResetMode.Hard, commit, _checkoutOptions);
         }
     }
 }

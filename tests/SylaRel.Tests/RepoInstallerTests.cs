@@ -53,5 +53,26 @@ namespace SylaRel.Tests
             Assert.True(repo.IsValid());
             Assert.Equal(wanted, repo.CurrentCommit);
         }
+
+        [Fact]
+        public void LeavesNoFileOfTheCheckoutOpen()
+        {
+            string origin = _git.CreateOrigin("origin");
+            Commit first = _git.Commit(origin, "First", Day);
+            string checkout = _git.Root + "checkout";
+            // A file:// clone is packed, and an open pack would block deleting the checkout.
+            var repo = new RepoInstaller(checkout, "file://" + origin);
+            Assert.True(repo.Clone());
+
+            Assert.True(repo.IsValid());
+            Assert.Equal(first, repo.CurrentCommit);
+            repo.Fetch();
+            repo.Reset(repo.NewestCommit!);
+
+            var open = new DirectoryInfo("/proc/self/fd").GetFiles()
+                .Select(fd => fd.LinkTarget)
+                .Where(target => target != null && target.StartsWith(checkout));
+            Assert.Empty(open);
+        }
     }
 }
