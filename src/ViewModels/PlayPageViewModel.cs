@@ -102,7 +102,8 @@ namespace SylaRel.ViewModels
 		}
 
 		/// <summary>
-		/// First throws when the list is empty or no repo's InternalName matches the stored kind.
+		/// First throws when the list is empty. A stored kind that no repo's InternalName matches, such
+		/// as a hidden unofficial mirror, falls back to the first repo.
 		/// </summary>
 		private static RepoInfo GetSelectedRepo(IEnumerable<RepoInfo> repos)
 		{
@@ -110,7 +111,7 @@ namespace SylaRel.ViewModels
 			if (repoKind == null)
 				return repos.First();
 
-			return repos.First(repo => repo.InternalName == repoKind);
+			return repos.FirstOrDefault(repo => repo.InternalName == repoKind) ?? repos.First();
 		}
 
 		partial void OnSelectedRepoChanged(RepoInfo value) => RefreshVersions();
