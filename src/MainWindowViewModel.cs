@@ -44,6 +44,7 @@ namespace SylaRel
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(Versions))]
+        [NotifyCanExecuteChangedFor(nameof(OpenCmConfigCommand), nameof(OpenOldCmConfigCommand), nameof(OpenCncConfigCommand))]
         private string _rootPath = DEFAULT_PATH;
 
         private StarcraftInstallInfo ScInstall { get => new StarcraftInstallInfo(RootPath); }
@@ -56,6 +57,7 @@ namespace SylaRel
         }
 
         [ObservableProperty]
+        [NotifyCanExecuteChangedFor(nameof(OpenCmConfigCommand), nameof(OpenOldCmConfigCommand), nameof(OpenCncConfigCommand))]
         private bool _uiEnabled = true;
 
         [ObservableProperty]
