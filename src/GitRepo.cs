@@ -51,7 +51,7 @@ namespace SylaRel
         {
             get
             {
-                Repository? repo = Repository;
+                using Repository? repo = Repository;
                 if (repo == null) return false;
 
                 return repo.Commits.Any();
@@ -65,7 +65,7 @@ namespace SylaRel
                 if (!IsValid)
                     return null;
 
-                Repository? repo = Repository;
+                using Repository? repo = Repository;
                 if (repo == null)
                     return null;
                 
@@ -80,7 +80,7 @@ namespace SylaRel
                 if (!IsValid)
                     return null;
 
-                Repository? repo = Repository;
+                using Repository? repo = Repository;
                 if (repo == null)
                     return null;
 
@@ -126,7 +126,7 @@ namespace SylaRel
             if (!IsValid || commit == null)
                 return;
             
-            Repository? repo = Repository;
+            using Repository? repo = Repository;
             repo!.Reset(ResetMode.Hard, commit, _checkoutOptions);
         }
     }
