@@ -157,7 +157,7 @@ public class Installer : IDisposable
         }
         else
         {
-            HttpResponseMessage response = await wc.SendAsync(new HttpRequestMessage(HttpMethod.Head, url));
+            using HttpResponseMessage response = await wc.SendAsync(new HttpRequestMessage(HttpMethod.Head, url));
             response.EnsureSuccessStatusCode();
             totalToRead = response.Content.Headers.ContentLength ?? 0;
         }

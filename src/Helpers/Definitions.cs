@@ -120,13 +120,13 @@ namespace SylaRel.Helpers
 
         static async Task ReportFailure(string name, StageSeverity type, Exception ex)
         {
-            // IgnoreFailure stays silent. Optional shows a dialog and returns. Critical shows a
-            // dialog and then throws.
+            // IgnoreFailure stays silent. Optional shows a dialog and returns once it is closed.
+            // Critical shows a dialog and then throws.
             if (type == StageSeverity.IgnoreFailure)
                 return;
             // The dialog is built on the UI dispatcher because the failing stage may be running on
             // a pool thread.
-            await Application.Current.Dispatcher.InvokeAsync(async () =>
+            await await Application.Current.Dispatcher.InvokeAsync(async () =>
             {
                 var content = new Grid();
                 content.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
@@ -235,7 +235,7 @@ namespace SylaRel.Helpers
                 totalToRead = (long)size;
             else
             {
-                HttpResponseMessage info = await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Head, url));
+                using HttpResponseMessage info = await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Head, url));
                 info.EnsureSuccessStatusCode();
                 totalToRead = info.Content.Headers.ContentLength ?? 0;
             }
