@@ -33,7 +33,7 @@ namespace SylaRel.Helpers
             this._version   = _version;
             this._stager    = _stager;
             _gitRepo = new RepoInstaller(_cmInstall.CosmonarchyDir, _cmInstall.Repo.Url, _stager);
-            _mapRepo = new RepoInstaller(_cmInstall.CmbwRoot, _cmInstall.Repo.CmbwRoot, _stager);
+            _mapRepo = new RepoInstaller(_cmInstall.CmbwRoot, _cmInstall.Repo.CmbwRootUrl, _stager);
         }
 
         public async Task Run()

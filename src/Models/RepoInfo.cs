@@ -10,17 +10,17 @@ namespace SylaRel.Models
         public string Name => _name;
         public string Url => _url;
         public string InternalName;
-        public string CmbwRoot;
+        public string CmbwRootUrl;
 
         /// <summary>
         /// Parameters share the field names, so this. selects the fields.
         /// </summary>
-        public RepoInfo(string _name, string _internalName, string _url, string _cmbwRoot)
+        public RepoInfo(string _name, string _internalName, string _url, string _cmbwRootUrl)
         {
             this._name = _name;
             this._url = _url;
             InternalName = _internalName;
-            CmbwRoot = _cmbwRoot;
+            CmbwRootUrl = _cmbwRootUrl;
         }
 
         public CosmonarchyInstallInfo GetInstallInfo(string rootPath)
