@@ -159,11 +159,9 @@ namespace SylaRel.Helpers
                 // existing one is skipped, so repeated runs add no duplicates.
                 if (FirewallManager.TryGetInstance(out IFirewall? firewall) && firewall != null)
                 {
-                    var profileTypes = Enum.GetValues<FirewallProfiles>();
-                    var dirTypes     = Enum.GetValues<FirewallDirection>();
-                    foreach (var profile in profileTypes)
+                    foreach (var profile in Enum.GetValues<FirewallProfiles>())
                     {
-                        foreach (var dir in dirTypes)
+                        foreach (var dir in Enum.GetValues<FirewallDirection>())
                         {
                             var newRule = firewall.CreateApplicationRule(profile, "Cosmonarchy", FirewallAction.Allow, _cmInstall.CosmonarchyExe);
                             newRule.Direction = dir;

@@ -84,10 +84,9 @@ namespace SylaRel.ViewModels
 				return;
 			}
 
-			var gitRepo = SelectedRepo
+			if (SelectedRepo
 				?.GetInstallInfo(Settings.RootPath.Value)
-				?.GetGitRepo();
-			if (gitRepo is { } repo)
+				?.GetGitRepo() is { } repo)
 			{
 				var currentCommit = repo.CurrentCommit;
 				var currentInstall = Versions.FirstOrDefault(version => version.GetCommit(repo) == currentCommit);
